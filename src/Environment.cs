@@ -176,6 +176,8 @@ namespace PeltaFen
                         description = "No CDN available"
                     };
                 }
+
+                return CheckMark(request);
             }
             else
             {

@@ -41,7 +41,7 @@ namespace PeltaFen
                     new DateTimeOffset(DateTime.UtcNow.AddDays(-1)), new DateTimeOffset(DateTime.UtcNow.AddDays(3650)));
 
                 // https://github.com/dotnet/aspnetcore/issues/28979#issuecomment-799715490
-                certificate.FriendlyName = CertificateName;
+                if (OperatingSystem.IsWindows()) certificate.FriendlyName = CertificateName;
 
                 return new X509Certificate2(certificate.Export(X509ContentType.Pfx, password), password,
                     X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable);

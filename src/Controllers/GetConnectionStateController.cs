@@ -16,7 +16,7 @@ namespace PeltaFen.Controllers
         /// cannot block the state reply.
         /// </summary>
         [HttpGet("GetConnectionState")]
-        public List<Host> GetConnectionState()
+        public List<Model.Host> GetConnectionState()
         {
             Log.Instance.Info(this, "Запрос от клиента: api/v1/GetConnectionState");
 
