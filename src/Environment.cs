@@ -67,7 +67,7 @@ namespace PeltaFen
 
             if (!string.IsNullOrWhiteSpace(api_key))
             {
-                RestClient restClient = new RestClient(Config.ApiHost);
+                using RestClient restClient = new RestClient(Config.ApiHost);
                 RestRequest restRequest = new RestRequest($"/api/v4/true-api/cdn/info", Method.Get);
 
                 restRequest.AddHeader("X-API-KEY", api_key);
@@ -106,7 +106,7 @@ namespace PeltaFen
 
             if (!string.IsNullOrWhiteSpace(api_key))
             {
-                RestClient restClient = new RestClient(host.host);
+                using RestClient restClient = new RestClient(host.host);
                 RestRequest restRequest = new RestRequest($"/api/v4/true-api/cdn/health/check", Method.Get);
 
                 restRequest.AddHeader("X-API-KEY", api_key);
@@ -193,7 +193,7 @@ namespace PeltaFen
                     };
                 }
 
-                RestClient restClient = new RestClient(cdn.host);
+                using RestClient restClient = new RestClient(cdn.host);
                 RestRequest restRequest = new RestRequest("/api/v4/true-api/codes/check", Method.Post);
 
                 restRequest.AddHeader("X-API-KEY", api_key);

@@ -12,7 +12,7 @@ namespace PeltaFen
             {
                 Log.Instance.Debug("RestClientService", $"Запрос {request.Method}: {restClient.BuildUri(request)}");
 
-                var cts = new CancellationTokenSource();
+                using var cts = new CancellationTokenSource();
                 Stopwatch stopwatch = new Stopwatch();
                 stopwatch.Start();
                 var task = restClient.ExecuteAsync(request, cts.Token);
@@ -29,7 +29,7 @@ namespace PeltaFen
                 {
                     foreach (Exception exception in ex.InnerExceptions)
                     {
-                        Log.Instance.Warn("RestClientService", ex, $"Ошибка при выполнении запроса {exception}");
+                        Log.Instance.Warn("RestClientService", exception, $"Ошибка при выполнении запроса {exception}");
                     }
 
                     throw ex.InnerExceptions.First();
