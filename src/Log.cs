@@ -45,7 +45,7 @@ namespace PeltaFen
 
         private NLog.Logger Logger(object obj)
         {
-            return NLog.LogManager.GetLogger(obj is string ? (string)obj : obj.GetType().Name);
+            return NLog.LogManager.GetLogger(obj as string ?? obj.GetType().Name);
         }
 
         public void Info(object obj, string message, params object[] args)
